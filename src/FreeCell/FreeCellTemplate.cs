@@ -1,8 +1,4 @@
 using System;
-using Windows.UI.Xaml;
-using Windows.UI.Xaml.Controls;
-using System.Runtime.InteropServices.WindowsRuntime;
-using Windows.UI.Xaml.Input;
 using Torrarex.GameEngine.Core;
 using Torrarex.CardLogic;
 using Torrarex.CardUI;
@@ -79,7 +75,7 @@ namespace Torrarex.Solitaire
 
 			// Default layout parameters.
 			
-			var foundationSuitArr = new PileView.Display[] {PileView.Display.FoundationDiamond, PileView.Display.FoundationClub, PileView.Display.FoundationSpade, PileView.Display.FoundationHeart};
+			var foundationSuitArr = new PileView.Display[] {PileView.Display.FoundationClub, PileView.Display.FoundationHeart, PileView.Display.FoundationSpade, PileView.Display.FoundationDiamond};
 			float defaultCardScale = 1.1111112f;
 			float pileScale = 1f;
 			float ySpacing = 0.041666668f;
