@@ -32,7 +32,7 @@ namespace FreeCell.Tests
 
 		private static CardView View(ConsoleShell shell, string card)
 		{
-			return shell.View.GetCardView(shell.Authority.CardSupply.GetCardList().Find(c => c.ToString() == card));
+			return shell.View.GetCardView(Find(shell.Authority.CardSupply, card));
 		}
 
 		// Puts every card but the king of diamonds on its foundation.

@@ -17,7 +17,7 @@ namespace FreeCell.Tests
 
 			foreach (string name in cards)
 			{
-				Card card = supply.GetCardList().Find(c => c.ToString() == name);
+				Card card = Find(supply, name);
 				Pile from = card.Pile;
 				int above = from.GetCardPosFromEnd(card) - 1;
 				new CardOp(from, stock, above + 1).Perform();
@@ -38,9 +38,9 @@ namespace FreeCell.Tests
 			return action.IsAllowed();
 		}
 
-		private static Card Find(IGameAuthority authority, string name)
+		internal static Card Find(Supply supply, string name)
 		{
-			return authority.CardSupply.GetCardList().Find(c => c.ToString() == name);
+			return supply.GetCardList().Find(c => c.ToString() == name);
 		}
 
 		private static string Deal(int? seed, out int? keptSeed)
@@ -72,9 +72,9 @@ namespace FreeCell.Tests
 			Put(authority.CardSupply, "Tableau1", "9D", "7S");
 			Put(authority.CardSupply, "Foundation0", "AC");
 
-			Assert.True(authority.CanPickupCard(Find(authority, "8H")));
-			Assert.False(authority.CanPickupCard(Find(authority, "9D")));
-			Assert.False(authority.CanPickupCard(Find(authority, "AC")));
+			Assert.True(authority.CanPickupCard(Find(authority.CardSupply, "8H")));
+			Assert.False(authority.CanPickupCard(Find(authority.CardSupply, "9D")));
+			Assert.False(authority.CanPickupCard(Find(authority.CardSupply, "AC")));
 		}
 
 		[Fact]

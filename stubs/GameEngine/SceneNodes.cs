@@ -16,7 +16,7 @@ namespace Torrarex.GameEngine.Scenes.Nodes
 		public Vector3 Position { get; set; }
 		public Vector3 Scale { get; set; } = new Vector3(1);
 		public float Alpha { get; set; } = 1;
-		public bool InputEnabled { get; set; } = true;
+		public bool InputEnabled { get; set; }
 
 		public float Z
 		{
