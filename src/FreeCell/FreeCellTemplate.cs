@@ -78,30 +78,29 @@ namespace Torrarex.Solitaire
 			var foundationSuitArr = new PileView.Display[] {PileView.Display.FoundationClub, PileView.Display.FoundationHeart, PileView.Display.FoundationSpade, PileView.Display.FoundationDiamond};
 			float defaultCardScale = 1.1111112f;
 			float pileScale = 1f;
-			float ySpacing = 0.041666668f;
+			float cellSpacing = 0.041666668f;
 			
 			// Make the layout adapt to screen size hints.
 			
-			if((aspectRatio < 1.5f) == true)
+			if(aspectRatio < 1.5f)
 			{
 				defaultCardScale *= 0.85f;
 				pileScale *= 0.85f;
-				ySpacing *= 0.85f;
+				cellSpacing *= 0.85f;
 			}
 
 			// Adjust the layout for phone screens.
 
 			if(supplyView.CurrentLayout == SupplyView.LayoutState.Phone)
 			{
-				float aScreenHeighMult = (screenHeight / 1080.0f);
-				defaultCardScale = 2.4f * aScreenHeighMult;
-				pileScale = 2.5f * aScreenHeighMult;
-				ySpacing *= defaultCardScale;
-				float freeCellX = -0.4f + aScreenHeighMult * 0.1f;
-				float foundationCellx = -0.35f + aScreenHeighMult * 0.35f;
-				float pileSpacing = 0.8f * aScreenHeighMult;
-				float tableauCellX = foundationCellx;
-				float[] freeCellYPosArr = new float[] { -0.65f * pileScale, -0.4681818f * pileScale, -0.2863636f * pileScale, -0.104545414f * pileScale, 0.07727277f * pileScale, 0.25909096f * pileScale, 0.44090915f * pileScale, 0.6227273f * pileScale };
+				float screenHeightMult = screenHeight / 1080.0f;
+				defaultCardScale = 2.4f * screenHeightMult;
+				pileScale = 2.5f * screenHeightMult;
+				cellSpacing *= defaultCardScale;
+				float freeCellX = -0.4f + screenHeightMult * 0.1f;
+				float pileSpacing = 0.8f * screenHeightMult;
+				float tableauCellX = -0.35f + screenHeightMult * 0.35f;
+				float[] rowYPosArr = new float[] { -0.65f * pileScale, -0.4681818f * pileScale, -0.2863636f * pileScale, -0.104545414f * pileScale, 0.07727277f * pileScale, 0.25909096f * pileScale, 0.44090915f * pileScale, 0.6227273f * pileScale };
 
 				for(int arrIdx = 0; arrIdx < 8; arrIdx++)
 				{
@@ -110,7 +109,7 @@ namespace Torrarex.Solitaire
 					pileView.CardFacing = PileView.Facing.FaceUp;
 					pileView.PileMode = PileView.Layout.Fan;
 					pileView.DefaultPileSpacing = new Vector2(pileSpacing, 0f);
-					pileView.LogicalScreenPos = new Vector2(tableauCellX, freeCellYPosArr[arrIdx]);
+					pileView.LogicalScreenPos = new Vector2(tableauCellX, rowYPosArr[arrIdx]);
 					pileView.InteractionMode = PileView.Interaction.AcceptRelease;
 					pileView.DisplayType = PileView.Display.Tableau;
 					pileView.HeightLimit = 0.98f;
@@ -151,7 +150,7 @@ namespace Torrarex.Solitaire
 					
 					pileView.CardFacing = PileView.Facing.FaceUp;
 					pileView.PileMode = PileView.Layout.Single;
-					pileView.LogicalScreenPos = new Vector2(freeCellX, freeCellYPosArr[arrIdx]);
+					pileView.LogicalScreenPos = new Vector2(freeCellX, rowYPosArr[arrIdx]);
 					pileView.InteractionMode = PileView.Interaction.AcceptRelease;
 					pileView.DisplayType = PileView.Display.FreeCell;
 					pileView.KeyboardMode = PileView.KeyboardModes.Disabled;
@@ -177,7 +176,7 @@ namespace Torrarex.Solitaire
 					
 					pileView.CardFacing = PileView.Facing.FaceUp;
 					pileView.PileMode = PileView.Layout.Single;
-					pileView.LogicalScreenPos = new Vector2(freeCellX, freeCellYPosArr[arrIdx + 4]);
+					pileView.LogicalScreenPos = new Vector2(freeCellX, rowYPosArr[arrIdx + 4]);
 					pileView.InteractionMode = PileView.Interaction.AcceptRelease;
 					pileView.DisplayType = foundationSuitArr[arrIdx];
 					pileView.KeyboardMode = PileView.KeyboardModes.Disabled;
@@ -193,12 +192,12 @@ namespace Torrarex.Solitaire
 				}
 
 				var stockView = supplyView.GetPileView("Stock");
-				stockView.LogicalScreenPos = new Vector2(freeCellX + ySpacing, ySpacing);
+				stockView.LogicalScreenPos = new Vector2(freeCellX + cellSpacing, cellSpacing);
 				stockView.DisplayType = PileView.Display.Tableau;
 				stockView.CardFacing = PileView.Facing.FaceDown;
 
 				var rootView = supplyView.GetPileView("Root");
-				rootView.LogicalScreenPos = (new Vector2(0.0f, 0.39f) - new Vector2(-99f, -99f));
+				rootView.LogicalScreenPos = new Vector2(0.0f, 0.39f) - new Vector2(-99f, -99f);
 				rootView.DefaultPileSpacing = new Vector2(0.0f, 0.0f);
 				rootView.CardFacing = PileView.Facing.FaceDownPartViewed;
 				rootView.PileMode = PileView.Layout.Single;
@@ -259,7 +258,7 @@ namespace Torrarex.Solitaire
 					
 					pileView.CardFacing = PileView.Facing.FaceUp;
 					pileView.PileMode = PileView.Layout.Single;
-					pileView.LogicalScreenPos = new Vector2(tableauXPosArr[arrIdx] - ySpacing, -0.32999998f);
+					pileView.LogicalScreenPos = new Vector2(tableauXPosArr[arrIdx] - cellSpacing, -0.32999998f);
 					pileView.InteractionMode = PileView.Interaction.AcceptRelease;
 					pileView.ScaleX = 1f;
 					pileView.ScaleY = 1f;
@@ -271,11 +270,11 @@ namespace Torrarex.Solitaire
 					if(arrIdx > 0)
 					{
 						pileView.Keyboard.RegisterKeypressHandler(KeyboardNavigator.KeyPress.Up, supplyView.GetPileView("Free" + (arrIdx - 1)));
-						pileView.Keyboard.RegisterKeypressHandler(KeyboardNavigator.KeyPress.Left, supplyView.GetPileView("Tableau" + (arrIdx)));
+						pileView.Keyboard.RegisterKeypressHandler(KeyboardNavigator.KeyPress.Left, supplyView.GetPileView("Tableau" + arrIdx));
 					}
 						
 					pileView.Keyboard.RegisterKeypressHandler(KeyboardNavigator.KeyPress.Down, arrIdx < 3 ? supplyView.GetPileView("Free" + (arrIdx + 1)) : supplyView.GetPileView("Foundation0"));
-					pileView.Keyboard.RegisterKeypressHandler(KeyboardNavigator.KeyPress.Right, supplyView.GetPileView("Tableau" + (arrIdx)));
+					pileView.Keyboard.RegisterKeypressHandler(KeyboardNavigator.KeyPress.Right, supplyView.GetPileView("Tableau" + arrIdx));
 				}
 
 				for(int arrIdx = 0; arrIdx < 4; arrIdx++)
@@ -284,7 +283,7 @@ namespace Torrarex.Solitaire
 					
 					pileView.CardFacing = PileView.Facing.FaceUp;
 					pileView.PileMode = PileView.Layout.Single;
-					pileView.LogicalScreenPos = new Vector2(tableauXPosArr[arrIdx + 4] + ySpacing, -0.32999998f);
+					pileView.LogicalScreenPos = new Vector2(tableauXPosArr[arrIdx + 4] + cellSpacing, -0.32999998f);
 					pileView.InteractionMode = PileView.Interaction.AcceptRelease;
 					pileView.ScaleX = 1f;
 					pileView.ScaleY = 1f;
@@ -313,7 +312,7 @@ namespace Torrarex.Solitaire
 				stockView.CardFacing = PileView.Facing.FaceDown;
 
 				var rootView = supplyView.GetPileView("Root");
-				rootView.LogicalScreenPos = (new Vector2(0.0f, 0.39f) - new Vector2(-99f, -99f));
+				rootView.LogicalScreenPos = new Vector2(0.0f, 0.39f) - new Vector2(-99f, -99f);
 				rootView.DefaultPileSpacing = new Vector2(0.0f, 0.0f);
 				rootView.CardFacing = PileView.Facing.FaceDownPartViewed;
 				rootView.PileMode = PileView.Layout.Single;
