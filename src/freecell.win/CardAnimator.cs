@@ -23,7 +23,7 @@ namespace Torrarex.Solitaire.FreeCell
             public float Speed;
 
             public int? ForceLayer;
-            public int? ForceLayer2;
+            public int? ForceLayerOnMove;
 
             public AnimationEntry(Vector3 pos, Quaternion rot, Vector3 scale, float cardFlip, float wait, float speed)
             {
@@ -34,7 +34,7 @@ namespace Torrarex.Solitaire.FreeCell
                 Wait = wait;
                 Speed = speed;
                 ForceLayer = null;
-                ForceLayer2 = null;
+                ForceLayerOnMove = null;
             }
         }
 
@@ -137,8 +137,8 @@ namespace Torrarex.Solitaire.FreeCell
             CardOp op = action.Ops[opNum];
             if (op.Opcode == CardOp.Op.MOVE)
             {
-                Pile fromPile = (Pile)op.GetPile(CardOp.eMoveParams.FROM_PILE);
-                Pile toPile = (Pile)op.GetPile(CardOp.eMoveParams.TO_PILE);
+                Pile fromPile = op.GetPile(CardOp.eMoveParams.FROM_PILE);
+                Pile toPile = op.GetPile(CardOp.eMoveParams.TO_PILE);
                 int numCards = op.GetNumber(CardOp.eMoveParams.NUM_CARDS);
 
                 if (fromPile.Type == "Stock")
@@ -227,7 +227,7 @@ namespace Torrarex.Solitaire.FreeCell
                     if (IsDeal && numCards < 52)
                     {
                         entry.ForceLayer = 6 + card.Supply.Count - DealCardNum;
-                        entry.ForceLayer2 = 6 + card.Supply.Count + DealCardNum;
+                        entry.ForceLayerOnMove = 6 + card.Supply.Count + DealCardNum;
                         DealCardNum++;
                     }
 
@@ -331,15 +331,14 @@ namespace Torrarex.Solitaire.FreeCell
                             
                         if (tweenEntry.Wait > 0 && nextAnimationAction != null)
                         {
-                            Action next = this.nextAnimationAction;
-                            tween = tween.Call(next)
+                            tween = tween.Call(nextAnimationAction)
                                 .And(); // IMPORTANT: do not chain on top of the wait, weird stuff happens
                             nextAnimationAction = null;
                         }
 
-                        if (tweenEntry.ForceLayer2 != null && node is CardView)
+                        if (tweenEntry.ForceLayerOnMove != null && node is CardView)
                         {
-                            tween = tween.Call(() => { (node as CardView).LayerWhileAnimating = tweenEntry.ForceLayer2.Value; })
+                            tween = tween.Call(() => { (node as CardView).LayerWhileAnimating = tweenEntry.ForceLayerOnMove.Value; })
                                 .And(); // IMPORTANT: do not chain on top of the wait, weird stuff happens
                         }
                         tween = tween.MoveTo(scaledWorldPos, tweenEntry.Speed, Quintic.EaseOut)
