@@ -12,8 +12,8 @@ using static FreeCell.Tests.RulesTests;
 
 namespace FreeCell.Tests
 {
-	// Each job as a player runs it, through the console host.
-	public class JobTests
+	// The game as a player plays it, through the console host.
+	public class GameplayTests
 	{
 		private readonly StringWriter _output = new StringWriter();
 
